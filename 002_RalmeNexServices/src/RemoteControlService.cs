@@ -165,23 +165,31 @@ namespace RalmeNex.Services
                   {
                       bool b;
                       int i;
-                      if (bool.TryParse(expectedString, out b))
+                      try
                       {
-                          bool value = System.Convert.ToBoolean(e.Message.Result);
-                          if (value != b)
-                              result = (HttpStatusCode)404;
+                          if (bool.TryParse(expectedString, out b))
+                          {
+                              bool value = System.Convert.ToBoolean(e.Message.Result);
+                              if (value != b)
+                                  result = (HttpStatusCode)404;
+                          }
+                          else if (int.TryParse(expectedString, out i))
+                          {
+                              int value = System.Convert.ToInt32(e.Message.Result);
+                              if (value != i)
+                                  result = (HttpStatusCode)404;
+                          }
+                          else
+                          {
+                              var convert = System.Convert.ToString(e.Message.Result);
+                              if (convert != expectedString)
+                                  result = (HttpStatusCode)404;
+                          }
                       }
-                      else if (int.TryParse(expectedString, out i))
+                      catch (Exception)
                       {
-                          int value = System.Convert.ToInt32(e.Message.Result);
-                          if (value != i)
-                              result = (HttpStatusCode)404;
-                      }
-                      else
-                      {
-                          var convert = System.Convert.ToString(e.Message.Result);
-                          if (convert != expectedString)
-                              result = (HttpStatusCode)404;
+                          // A value that does not convert to the type of the expected one is not equal to it.
+                          result = (HttpStatusCode)404;
                       }
 
                       signal.Release();
@@ -214,23 +222,31 @@ namespace RalmeNex.Services
                  {
                      bool b;
                      int i;
-                     if (bool.TryParse(expectedString, out b))
+                     try
                      {
-                         bool value = System.Convert.ToBoolean(e.Message.Result);
-                         if (value != b)
-                             result = (HttpStatusCode)404;
+                         if (bool.TryParse(expectedString, out b))
+                         {
+                             bool value = System.Convert.ToBoolean(e.Message.Result);
+                             if (value != b)
+                                 result = (HttpStatusCode)404;
+                         }
+                         else if (int.TryParse(expectedString, out i))
+                         {
+                             int value = System.Convert.ToInt32(e.Message.Result);
+                             if (value != i)
+                                 result = (HttpStatusCode)404;
+                         }
+                         else
+                         {
+                             var convert = System.Convert.ToString(e.Message.Result);
+                             if (convert != expectedString)
+                                 result = (HttpStatusCode)404;
+                         }
                      }
-                     else if (int.TryParse(expectedString, out i))
+                     catch (Exception)
                      {
-                         int value = System.Convert.ToInt32(e.Message.Result);
-                         if (value != i)
-                             result = (HttpStatusCode)404;
-                     }
-                     else
-                     {
-                         var convert = System.Convert.ToString(e.Message.Result);
-                         if (convert != expectedString)
-                             result = (HttpStatusCode)404;
+                         // A value that does not convert to the type of the expected one is not equal to it.
+                         result = (HttpStatusCode)404;
                      }
 
                      signal.Release();
@@ -261,23 +277,31 @@ namespace RalmeNex.Services
                  {
                      bool b;
                      int i;
-                     if (bool.TryParse(expectedString, out b))
+                     try
                      {
-                         bool value = System.Convert.ToBoolean(e.Message.Result);
-                         if (value != b)
-                             result = (HttpStatusCode)404;
+                         if (bool.TryParse(expectedString, out b))
+                         {
+                             bool value = System.Convert.ToBoolean(e.Message.Result);
+                             if (value != b)
+                                 result = (HttpStatusCode)404;
+                         }
+                         else if (int.TryParse(expectedString, out i))
+                         {
+                             int value = System.Convert.ToInt32(e.Message.Result);
+                             if (value != i)
+                                 result = (HttpStatusCode)404;
+                         }
+                         else
+                         {
+                             var convert = System.Convert.ToString(e.Message.Result);
+                             if (convert != expectedString)
+                                 result = (HttpStatusCode)404;
+                         }
                      }
-                     else if (int.TryParse(expectedString, out i))
+                     catch (Exception)
                      {
-                         int value = System.Convert.ToInt32(e.Message.Result);
-                         if (value != i)
-                             result = (HttpStatusCode)404;
-                     }
-                     else
-                     {
-                         var convert = System.Convert.ToString(e.Message.Result);
-                         if (convert != expectedString)
-                             result = (HttpStatusCode)404;
+                         // A value that does not convert to the type of the expected one is not equal to it.
+                         result = (HttpStatusCode)404;
                      }
 
                      signal.Release();

@@ -1,0 +1,7 @@
+namespace RalmeNex.MessageBus.Messages
+{
+	public class ExecuteJavascriptRequested
+	{
+		public string Script { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace RalmeNex.MessageBus.Messages
+{
+	public class RemoteControlPropertyResult
+	{
+		public object Result { get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace RalmeNex.Shared.Enums
+{
+	public enum Platform
+	{
+		Linux,
+		Mac,
+		Other
+	}
+}

@@ -1,0 +1,10 @@
+// Stand-in for Nancy's HttpStatusCode (stubs/Nancy): any status casts to it; these are the ones NancyHost sets itself.
+namespace Nancy
+{
+	public enum HttpStatusCode
+	{
+		OK = 200,
+		NotFound = 404,
+		InternalServerError = 500
+	}
+}
