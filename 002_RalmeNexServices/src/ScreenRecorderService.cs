@@ -53,9 +53,8 @@ namespace RalmeNex.Services
 			{
 				if(!process.HasExited)
 				{
-					// Only a process started with redirected input can be told to quit by sending
-					// "q" on stdin; otherwise Close only releases the handle and does not end
-					// ffmpeg.
+					// ffmpeg is started with redirected input, so sending "q" on stdin tells it to
+					// quit and finish the file; Close would only release the handle.
 					if(process.StartInfo.RedirectStandardInput)
 					{
 						process.StandardInput.WriteLine("q\n");
@@ -85,9 +84,9 @@ namespace RalmeNex.Services
 		{
 			if(fFMpegConverter != null || process != null)
 			{
-				// A second start first runs the stop path, but that stop runs on a background
-				// worker, so the new recording can begin before the old one has ended.
-				ScreenRecordingStopRequested(this, null);
+				// A second start first stops the running recording on this thread, so the new one
+				// begins only after the old one was told to end.
+				StopWorker_DoWork(this, null);
 			}
 
 			var directory = Path.GetDirectoryName(e.Message.Filename);
@@ -168,6 +167,8 @@ namespace RalmeNex.Services
 						process = new Process();
 						process.StartInfo.FileName = @"ffmpeg";
 						process.StartInfo.Arguments = $"-f avfoundation -i \"0\" \"{EscapeArgument(e.Message.Filename)}\"";
+						process.StartInfo.RedirectStandardInput = true;
+						process.StartInfo.UseShellExecute = false;
 
 						process.Start();
 					}
