@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -60,6 +61,17 @@ namespace RalmeNex.Tests
 			Assert.Equal(200, (int)Http.Send("/ExecuteJavascript", form: form).StatusCode);
 			Bus<ExecuteJavascriptRequested>.Instance.MessageRecieved -= handler;
 			Assert.Equal("alert('a & b');", script);
+		}
+
+		[Fact]
+		public void ARequestLeavesNoHandlerOnTheBus()
+		{
+			var field = typeof(Bus<RequestProgramClose>).GetField("MessageRecieved", BindingFlags.Instance | BindingFlags.NonPublic);
+			Func<int> closeHandlers = () => ((Delegate)field.GetValue(Bus<RequestProgramClose>.Instance))?.GetInvocationList().Length ?? 0;
+			Assert.Equal(200, Http.Status("/Browser"));
+			var handlers = closeHandlers();
+			Assert.Equal(200, Http.Status("/Browser"));
+			Assert.Equal(handlers, closeHandlers());
 		}
 
 		[Fact]

@@ -37,6 +37,27 @@ namespace RalmeNex.Tests
 			Assert.Equal("320,240", Probe(second));
 		}
 
+		[Fact]
+		public void AStartRightAfterAStopRecordsUntilTheNextStop()
+		{
+			var first = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mp4");
+			var second = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mp4");
+			Record(first);
+			// The stop ends the recording on the thread pool; while the pool is busy, the start comes first.
+			var busy = new ManualResetEventSlim();
+			for(var i = 0; i < 64; i++)
+				ThreadPool.QueueUserWorkItem(_ => busy.Wait());
+			Bus<ScreenRecordingStopRequested>.Instance.SendMessage(this, new ScreenRecordingStopRequested());
+			Bus<ScreenRecordingStartRequested>.Instance.SendMessage(this, new ScreenRecordingStartRequested { Filename = second, Width = 320, Height = 240 });
+			busy.Set();
+			Thread.Sleep(2000);
+
+			Assert.Single(Processes.CommandLines(second));
+			Bus<ScreenRecordingStopRequested>.Instance.SendMessage(this, new ScreenRecordingStopRequested());
+			Assert.Equal("320,240", Probe(first));
+			Assert.Equal("320,240", Probe(second));
+		}
+
 		private void Record(string file)
 		{
 			Bus<ScreenRecordingStartRequested>.Instance.SendMessage(this, new ScreenRecordingStartRequested { Filename = file, Width = 320, Height = 240 });

@@ -1,4 +1,6 @@
 using System.Diagnostics;
+using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace MultiBrowser
 {
@@ -10,11 +12,12 @@ namespace MultiBrowser
             new Process
             {
                 // The switch always follows the forwarded arguments; with no arguments, only the
-                // switch is passed.
+                // switch is passed. Each argument is quoted, so one with spaces stays one, and the
+                // backslashes at its end are doubled, so they do not escape the closing quote.
                 StartInfo =
                 {
                     FileName = "RalmeNex.exe",
-                    Arguments = string.Join(" ", args) + " -multibrowser"
+                    Arguments = string.Join(" ", args.Select(arg => "\"" + Regex.Replace(arg, @"\\+$", "$0$0") + "\"")) + " -multibrowser"
                 }
             }.Start();
         }

@@ -26,17 +26,17 @@ namespace RalmeNex.Services
             host.Start();
 
             Bus<RemoteControlBrowserResult>.Instance.MessageRecieved += BrowserStarted;
+            Bus<RequestProgramClose>.Instance.MessageRecieved += ProgramCloseRequested;
         }
 
         private static void BrowserStarted(object sender, BusEventArgs<RemoteControlBrowserResult> e)
         {
-            launchedBrowsers.Add(e.Message.UserAgent);
+            lock (launchedBrowsers)
+                launchedBrowsers.Add(e.Message.UserAgent);
         }
 
         public RemoteControlService()
         {
-            Bus<RequestProgramClose>.Instance.MessageRecieved += ProgramCloseRequested;
-
             Get["/Click/{view}/{control}"] = parameters =>
             {
                 Bus<RemoteControlClickRequested>.Instance.SendMessage(this, new RemoteControlClickRequested
@@ -120,7 +120,9 @@ namespace RalmeNex.Services
             {
                 string useragent = Request.Query["useragent"];
 
-                bool contains = launchedBrowsers.Any(o => o.Contains(useragent));
+                bool contains;
+                lock (launchedBrowsers)
+                    contains = launchedBrowsers.Any(o => o.Contains(useragent));
                 if (contains)
                     return (HttpStatusCode)200;
                 return (HttpStatusCode)404;
@@ -128,7 +130,8 @@ namespace RalmeNex.Services
 
             Get["/ClearBrowsers"] = _ =>
             {
-                launchedBrowsers.Clear();
+                lock (launchedBrowsers)
+                    launchedBrowsers.Clear();
                 return (HttpStatusCode)200;
             };
 
@@ -161,8 +164,12 @@ namespace RalmeNex.Services
 
                  string expectedString = (string)parameters.expected;
                  var signal = new SemaphoreSlim(0, 1);
+                 RemoteControlPropertyRequested request = null;
                  EventHandler<BusEventArgs<RemoteControlPropertyResult>> handler = new EventHandler<BusEventArgs<RemoteControlPropertyResult>>((o, e) =>
                   {
+                      if (e.Message.Request != request)
+                          return;
+
                       bool b;
                       int i;
                       try
@@ -197,7 +204,7 @@ namespace RalmeNex.Services
 
                  Bus<RemoteControlPropertyResult>.Instance.MessageRecieved += handler;
                  
-                 Bus<RemoteControlPropertyRequested>.Instance.SendMessage(this, new RemoteControlPropertyRequested
+                 Bus<RemoteControlPropertyRequested>.Instance.SendMessage(this, request = new RemoteControlPropertyRequested
                  {
                      View = parameters.view,
                      Property = parameters.property,
@@ -205,7 +212,8 @@ namespace RalmeNex.Services
                      Control = parameters.control
                  });
 
-                 await signal.WaitAsync();
+                 if (!await signal.WaitAsync(TimeSpan.FromSeconds(10)))
+                     result = (HttpStatusCode)404;
 
                  Bus<RemoteControlPropertyResult>.Instance.MessageRecieved -= handler;
 
@@ -218,8 +226,12 @@ namespace RalmeNex.Services
 
                  string expectedString = (string)parameters.expected;
                  var signal = new SemaphoreSlim(0, 1);
+                 RemoteControlPropertyRequested request = null;
                  EventHandler<BusEventArgs<RemoteControlPropertyResult>> handler = new EventHandler<BusEventArgs<RemoteControlPropertyResult>>((o, e) =>
                  {
+                     if (e.Message.Request != request)
+                         return;
+
                      bool b;
                      int i;
                      try
@@ -254,13 +266,14 @@ namespace RalmeNex.Services
 
                  Bus<RemoteControlPropertyResult>.Instance.MessageRecieved += handler;
 
-                 Bus<RemoteControlPropertyRequested>.Instance.SendMessage(this, new RemoteControlPropertyRequested
+                 Bus<RemoteControlPropertyRequested>.Instance.SendMessage(this, request = new RemoteControlPropertyRequested
                  {
                      View = parameters.view,
                      Property = parameters.property
                  });
 
-                 await signal.WaitAsync();
+                 if (!await signal.WaitAsync(TimeSpan.FromSeconds(10)))
+                     result = (HttpStatusCode)404;
 
                  Bus<RemoteControlPropertyResult>.Instance.MessageRecieved -= handler;
 
@@ -273,8 +286,12 @@ namespace RalmeNex.Services
 
                  string expectedString = (string)parameters.expected;
                  var signal = new SemaphoreSlim(0, 1);
+                 RemoteControlPropertyRequested request = null;
                  EventHandler<BusEventArgs<RemoteControlPropertyResult>> handler = new EventHandler<BusEventArgs<RemoteControlPropertyResult>>((o, e) =>
                  {
+                     if (e.Message.Request != request)
+                         return;
+
                      bool b;
                      int i;
                      try
@@ -309,14 +326,15 @@ namespace RalmeNex.Services
 
                  Bus<RemoteControlPropertyResult>.Instance.MessageRecieved += handler;
 
-                 Bus<RemoteControlPropertyRequested>.Instance.SendMessage(this, new RemoteControlPropertyRequested
+                 Bus<RemoteControlPropertyRequested>.Instance.SendMessage(this, request = new RemoteControlPropertyRequested
                  {
                      View = parameters.view,
                      Property = parameters.property,
                      Control = parameters.Control
                  });
 
-                 await signal.WaitAsync();
+                 if (!await signal.WaitAsync(TimeSpan.FromSeconds(10)))
+                     result = (HttpStatusCode)404;
 
                  Bus<RemoteControlPropertyResult>.Instance.MessageRecieved -= handler;
 
@@ -383,7 +401,7 @@ namespace RalmeNex.Services
         };
     }
 
-    private void ProgramCloseRequested(object sender, BusEventArgs<RequestProgramClose> e)
+    private static void ProgramCloseRequested(object sender, BusEventArgs<RequestProgramClose> e)
         {
             if (host != null)
                 host.Stop();

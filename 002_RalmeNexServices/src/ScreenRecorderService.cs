@@ -31,8 +31,14 @@ namespace RalmeNex.Services
 
 		private void ScreenRecordingStopRequested(object sender, BusEventArgs<ScreenRecordingStopRequested> e)
 		{
+			// The worker stops the recording that runs now, on a copy of this service, so a start that
+			// comes before the worker runs keeps its new recording.
+			var recording = (ScreenRecorderService)MemberwiseClone();
+			fFMpegConverter = null;
+			process = null;
+
 			var stopWorker = new BackgroundWorker();
-			stopWorker.DoWork += StopWorker_DoWork;
+			stopWorker.DoWork += recording.StopWorker_DoWork;
 			stopWorker.RunWorkerAsync();
 		}
 
@@ -90,7 +96,7 @@ namespace RalmeNex.Services
 			}
 
 			var directory = Path.GetDirectoryName(e.Message.Filename);
-			if(!Directory.Exists(directory))
+			if(!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
 				Directory.CreateDirectory(directory);
 
 			switch(PlatformHelper.RunningPlatform())

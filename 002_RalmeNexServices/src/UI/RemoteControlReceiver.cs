@@ -87,7 +87,7 @@ namespace RalmeNex.UI
 				finally
 				{
 					// The route waits for exactly one answer, also when the view or control is not there.
-					Bus<RemoteControlPropertyResult>.Instance.SendMessage(this, new RemoteControlPropertyResult { Result = result });
+					Bus<RemoteControlPropertyResult>.Instance.SendMessage(this, new RemoteControlPropertyResult { Request = e.Message, Result = result });
 				}
 			});
 		}
