@@ -45,7 +45,7 @@ namespace RalmeNex.Services
                     Control = parameters.control
                 });
 
-                return (HttpStatusCode)200;
+                return HttpStatusCode.OK;
             };
 
             Get["/Click/{view}/{subview}/{control}"] = parameters =>
@@ -57,7 +57,7 @@ namespace RalmeNex.Services
                     SubView = parameters.subview
                 });
 
-                return (HttpStatusCode)200;
+                return HttpStatusCode.OK;
             };
 
             Get["/Type/{view}/{control}"] = parameters =>
@@ -71,7 +71,7 @@ namespace RalmeNex.Services
                     Input = input
                 });
 
-                return (HttpStatusCode)200;
+                return HttpStatusCode.OK;
             };
 
             Get["/Select/{identifier}/{view}/{control}/{value}"] = parameters =>
@@ -84,7 +84,7 @@ namespace RalmeNex.Services
                     Value = parameters.value
                 });
 
-                return (HttpStatusCode)200;
+                return HttpStatusCode.OK;
             };
 
             Get["/Select/{view}/{control}/{value}"] = parameters =>
@@ -96,13 +96,13 @@ namespace RalmeNex.Services
                     Value = parameters.value
                 });
 
-                return (HttpStatusCode)200;
+                return HttpStatusCode.OK;
             };
 
             Get["/Close"] = _ =>
             {
                 ApplicationWrapper.Close();
-                return (HttpStatusCode)200;
+                return HttpStatusCode.OK;
             };
 
             Get["/AssertMessageBox"] = parameters =>
@@ -111,9 +111,9 @@ namespace RalmeNex.Services
                 ErrorMessageService.LastMessage = null;
 
                 if (string.IsNullOrEmpty(lastMessage))
-                    return (HttpStatusCode)404;
+                    return HttpStatusCode.NotFound;
 
-                return (HttpStatusCode)200;
+                return HttpStatusCode.OK;
             };
 
             Get["/AssertBrowser"] = parameters =>
@@ -124,15 +124,15 @@ namespace RalmeNex.Services
                 lock (launchedBrowsers)
                     contains = launchedBrowsers.Any(o => o.Contains(useragent));
                 if (contains)
-                    return (HttpStatusCode)200;
-                return (HttpStatusCode)404;
+                    return HttpStatusCode.OK;
+                return HttpStatusCode.NotFound;
             };
 
             Get["/ClearBrowsers"] = _ =>
             {
                 lock (launchedBrowsers)
                     launchedBrowsers.Clear();
-                return (HttpStatusCode)200;
+                return HttpStatusCode.OK;
             };
 
 
@@ -144,23 +144,23 @@ namespace RalmeNex.Services
                     UserAgent = Request.Headers.UserAgent
                 });
 
-                return (HttpStatusCode)200;
+                return HttpStatusCode.OK;
             };
 
             Get["/Browser"] = parameters =>
             {
-                return (HttpStatusCode)200;
+                return HttpStatusCode.OK;
             };
 
             Get["/ClearMessageBox"] = _ =>
             {
                 ErrorMessageService.LastMessage = null;
-                return (HttpStatusCode)200;
+                return HttpStatusCode.OK;
             };
 
             Get["/AssertProperty/{view}/{subview}/{control}/{property}/{expected}", true] = async (parameters, ct) =>
              {
-                 HttpStatusCode result = (HttpStatusCode)200;
+                 HttpStatusCode result = HttpStatusCode.OK;
 
                  string expectedString = (string)parameters.expected;
                  var signal = new SemaphoreSlim(0, 1);
@@ -178,25 +178,25 @@ namespace RalmeNex.Services
                           {
                               bool value = System.Convert.ToBoolean(e.Message.Result);
                               if (value != b)
-                                  result = (HttpStatusCode)404;
+                                  result = HttpStatusCode.NotFound;
                           }
                           else if (int.TryParse(expectedString, out i))
                           {
                               int value = System.Convert.ToInt32(e.Message.Result);
                               if (value != i)
-                                  result = (HttpStatusCode)404;
+                                  result = HttpStatusCode.NotFound;
                           }
                           else
                           {
                               var convert = System.Convert.ToString(e.Message.Result);
                               if (convert != expectedString)
-                                  result = (HttpStatusCode)404;
+                                  result = HttpStatusCode.NotFound;
                           }
                       }
                       catch (Exception)
                       {
                           // A value that does not convert to the type of the expected one is not equal to it.
-                          result = (HttpStatusCode)404;
+                          result = HttpStatusCode.NotFound;
                       }
 
                       signal.Release();
@@ -213,7 +213,7 @@ namespace RalmeNex.Services
                  });
 
                  if (!await signal.WaitAsync(TimeSpan.FromSeconds(10)))
-                     result = (HttpStatusCode)404;
+                     result = HttpStatusCode.NotFound;
 
                  Bus<RemoteControlPropertyResult>.Instance.MessageRecieved -= handler;
 
@@ -222,7 +222,7 @@ namespace RalmeNex.Services
 
             Get["/AssertProperty/{view}/{property}/{expected}", true] = async (parameters, ct) =>
              {
-                 HttpStatusCode result = (HttpStatusCode)200;
+                 HttpStatusCode result = HttpStatusCode.OK;
 
                  string expectedString = (string)parameters.expected;
                  var signal = new SemaphoreSlim(0, 1);
@@ -240,25 +240,25 @@ namespace RalmeNex.Services
                          {
                              bool value = System.Convert.ToBoolean(e.Message.Result);
                              if (value != b)
-                                 result = (HttpStatusCode)404;
+                                 result = HttpStatusCode.NotFound;
                          }
                          else if (int.TryParse(expectedString, out i))
                          {
                              int value = System.Convert.ToInt32(e.Message.Result);
                              if (value != i)
-                                 result = (HttpStatusCode)404;
+                                 result = HttpStatusCode.NotFound;
                          }
                          else
                          {
                              var convert = System.Convert.ToString(e.Message.Result);
                              if (convert != expectedString)
-                                 result = (HttpStatusCode)404;
+                                 result = HttpStatusCode.NotFound;
                          }
                      }
                      catch (Exception)
                      {
                          // A value that does not convert to the type of the expected one is not equal to it.
-                         result = (HttpStatusCode)404;
+                         result = HttpStatusCode.NotFound;
                      }
 
                      signal.Release();
@@ -273,7 +273,7 @@ namespace RalmeNex.Services
                  });
 
                  if (!await signal.WaitAsync(TimeSpan.FromSeconds(10)))
-                     result = (HttpStatusCode)404;
+                     result = HttpStatusCode.NotFound;
 
                  Bus<RemoteControlPropertyResult>.Instance.MessageRecieved -= handler;
 
@@ -282,7 +282,7 @@ namespace RalmeNex.Services
 
             Get["/AssertProperty/{view}/{control}/{property}/{expected}", true] = async (parameters, ct) =>
              {
-                 HttpStatusCode result = (HttpStatusCode)200;
+                 HttpStatusCode result = HttpStatusCode.OK;
 
                  string expectedString = (string)parameters.expected;
                  var signal = new SemaphoreSlim(0, 1);
@@ -300,25 +300,25 @@ namespace RalmeNex.Services
                          {
                              bool value = System.Convert.ToBoolean(e.Message.Result);
                              if (value != b)
-                                 result = (HttpStatusCode)404;
+                                 result = HttpStatusCode.NotFound;
                          }
                          else if (int.TryParse(expectedString, out i))
                          {
                              int value = System.Convert.ToInt32(e.Message.Result);
                              if (value != i)
-                                 result = (HttpStatusCode)404;
+                                 result = HttpStatusCode.NotFound;
                          }
                          else
                          {
                              var convert = System.Convert.ToString(e.Message.Result);
                              if (convert != expectedString)
-                                 result = (HttpStatusCode)404;
+                                 result = HttpStatusCode.NotFound;
                          }
                      }
                      catch (Exception)
                      {
                          // A value that does not convert to the type of the expected one is not equal to it.
-                         result = (HttpStatusCode)404;
+                         result = HttpStatusCode.NotFound;
                      }
 
                      signal.Release();
@@ -334,7 +334,7 @@ namespace RalmeNex.Services
                  });
 
                  if (!await signal.WaitAsync(TimeSpan.FromSeconds(10)))
-                     result = (HttpStatusCode)404;
+                     result = HttpStatusCode.NotFound;
 
                  Bus<RemoteControlPropertyResult>.Instance.MessageRecieved -= handler;
 
@@ -397,7 +397,7 @@ namespace RalmeNex.Services
                 Script = Request.Form["script"]
             });
 
-            return (HttpStatusCode)200;
+            return HttpStatusCode.OK;
         };
     }
 

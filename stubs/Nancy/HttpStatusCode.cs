@@ -1,4 +1,4 @@
-// Stand-in for Nancy's HttpStatusCode (stubs/Nancy): any status casts to it; these are the ones NancyHost sets itself.
+// Stand-in for Nancy's HttpStatusCode (stubs/Nancy): any status casts to it; these are the ones RalmeNex and NancyHost set.
 namespace Nancy
 {
 	public enum HttpStatusCode
