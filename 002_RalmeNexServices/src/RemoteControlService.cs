@@ -330,7 +330,7 @@ namespace RalmeNex.Services
                  {
                      View = parameters.view,
                      Property = parameters.property,
-                     Control = parameters.Control
+                     Control = parameters.control
                  });
 
                  if (!await signal.WaitAsync(TimeSpan.FromSeconds(10)))
